@@ -318,8 +318,7 @@ namespace RenmeVia
             WCSback webResponse = new WCSback();
             try
             {
-                // Only the first detail is stored. The error is built and then rethrown, so the
-                // caller gets the exception, not the WCSback error.
+                // Only the first detail is stored. A failure comes back as the WCSback error.
                 var AGVlist = saveModel.data.detail.FirstOrDefault();
                 Dt_Equipment dt = new Dt_Equipment()
                 {
@@ -339,7 +338,6 @@ namespace RenmeVia
             catch (Exception ex)
             {
                 webResponse = WCSback.Instance.Error("异常,错误信息:" + ex.Message);
-                throw;
             }
             return webResponse;
         }
@@ -633,13 +631,13 @@ namespace RenmeVia
                 agv.data = i;
                 // The request body object is placed into the URL through its string form.
                 WebResponseContent webUpper = HttpHelper.Post<WebResponseContent>(url + "AGVTaskSuspend/" + agv, "暂停任务", "");
-                // The task is moved to history as finished before the platform reply is checked,
-                // so the local task is removed whichever way the platform answers.
-                int Status = UtilConvert.ObjToInt(AGVTaskStatusEnum.任务完成);
-                _taskHtyService.AddTaskHty(dt, Status);
-                Repository.DeleteData(dt);
+                // The task is moved to history as finished only after the platform accepts the
+                // suspend request. A refused request leaves the task row in place.
                 if (webUpper.success)
                 {
+                    int Status = UtilConvert.ObjToInt(AGVTaskStatusEnum.任务完成);
+                    _taskHtyService.AddTaskHty(dt, Status);
+                    Repository.DeleteData(dt);
                     return WebResponseContent.Instance.OK();
                 }
                 return WebResponseContent.Instance.Error(webUpper.msg);
@@ -1101,6 +1099,7 @@ namespace RenmeVia
                         TaskStatus = InTaskStatusEnum.InBoundWaiting.ObjToInt(),
                         TaskType = taskType,
                         Depth = locationInfo.Depth,
+                        TaskNum = Repository.GetTaskNum("SeqTaskNum")
                     };
                     Repository.AddData(task);
 
@@ -1395,9 +1394,7 @@ namespace RenmeVia
             else
             {
 
-                // This lookup passes the detail's OrderId, not the detail Id, so it reads lock
-                // records for the whole order.
-                List<Dt_OutStockLockInfo> dt_OutStockLockInfos = _outboundService.OutboundStockLockInfoService.GetByOrderDetailId(dt_OutboundOrderDetail.OrderId);
+                List<Dt_OutStockLockInfo> dt_OutStockLockInfos = _outboundService.OutboundStockLockInfoService.GetByOrderDetailId(dt_OutboundOrderDetail.Id);
                 if (dt_OutStockLockInfos != null && dt_OutStockLockInfos.Count > 0)
                 {
                     List<Dt_StockInfo> dt_StockInfos = _stockService.StockInfoService.Repository.GetStockInfosByPalletCodes(dt_OutStockLockInfos.Select(x => x.PalletCode).Distinct().ToList());
@@ -1491,13 +1488,10 @@ namespace RenmeVia
                 {
                     //库存和单据和货位更新
                     responseContent = _outboundService.OutboundOrderDetailService.LockOutboundStockDataUpdate(stockInfos, outboundOrderDetails, outStockLockInfos, locationInfos, LocationStatusEnum.Locked, tasks);
-                    if (responseContent.Status)
-                    {
-                        _unitOfWorkManage.CommitTran();
-                    }
-                    else
+                    if (!responseContent.Status)
                     {
                         _unitOfWorkManage.RollbackTran();
+                        return responseContent;
                     }
                 }
                 else
@@ -1537,8 +1531,6 @@ namespace RenmeVia
 
 
 
-                // This commit also runs after the branch above has already committed or rolled
-                // back.
                 _unitOfWorkManage.CommitTran();
                 return WebResponseContent.Instance.OK();
 
@@ -1573,10 +1565,6 @@ namespace RenmeVia
                     for (int i = 0; i < task.Count; i++)
                     {
                         Dt_LocationInfo location = _basicService.LocationInfoService.Repository.QueryFirst(x => x.LocationCode == task[i].SourceAddress && x.RoadwayNo == task[i].Roadway);
-                        // The result of this conversion is discarded. Reading LocationStatus still
-                        // throws NullReferenceException when the location was not found, and the
-                        // catch below then turns the whole call into (null, null).
-                        UtilConvert.ObjToInt(location.LocationStatus);
                         if (location != null)
                         {
                             Dt_LocationInfo dt_Location = _basicService.LocationInfoService.isDepth(location);
@@ -1901,9 +1889,8 @@ namespace RenmeVia
                 int count = Convert.ToInt32(Math.Ceiling(Repository.QueryData(x => x.TaskStatus == (int)OutboundStatusEnum.New && x.TaskType == (int)TaskTypeEnum.Outbound).ToList().Count() / 10.0));
                 if (taskDTO.pageNo <= count)
                 {
-                    // The returned list does not use pageNo for paging, and it is not limited to
-                    // the status counted above.
-                    List<Dt_Task> dt_Task = Repository.Db.Queryable<Dt_Task>().Where(expression).Where(x => x.TaskType == (int)TaskTypeEnum.Outbound).OrderByDescending(x => x.CreateDate)
+                    // The returned list is page pageNo, 10 a page, of the tasks counted above.
+                    List<Dt_Task> dt_Task = Repository.Db.Queryable<Dt_Task>().Where(expression).Where(x => x.TaskStatus == (int)OutboundStatusEnum.New && x.TaskType == (int)TaskTypeEnum.Outbound).OrderByDescending(x => x.CreateDate)
                     .Select(x => new Dt_Task
                     {
                         TaskNum = x.TaskNum,
@@ -1911,7 +1898,7 @@ namespace RenmeVia
                         CreateDate = x.CreateDate,
                         Creater = x.Creater,
                         Materialtype = x.Materialtype,
-                    }).ToList();
+                    }).ToPageList(taskDTO.pageNo, 10);
                     webResponse = WebResponseContent.Instance.OK(data: dt_Task);
 
                 }
@@ -2741,13 +2728,12 @@ namespace RenmeVia
             try
             {
                 Expression<Func<Dt_Task, bool>> expression = x => true;
-                // The creator filter is built but not used in the query; the query always returns
-                // the 10 newest tasks of any creator.
+                // Users who are not super admin see only the 10 newest tasks they created.
                 if (!App.User.IsSuperAdmin)
                 {
                     expression = x => x.Creater == App.User.UserName;
                 }
-                var outBoundtask = Repository.Db.Queryable<Dt_Task>().OrderByDescending(x => x.CreateDate).Take(10)
+                var outBoundtask = Repository.Db.Queryable<Dt_Task>().Where(expression).OrderByDescending(x => x.CreateDate).Take(10)
                     .Select(x => new Dt_Task
                     {
                         TaskNum = x.TaskNum,

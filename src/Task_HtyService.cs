@@ -82,16 +82,15 @@ namespace RenmeVia
 
                     var firstOfThisWeek = DateTime.Now.Date.AddDays(-i);
 
-                    // Each window runs from midnight of one day to midnight of the next, both ends
-                    // inclusive, so a task created exactly at midnight is counted in two adjacent
-                    // days.
-                    var ReTranCount = BaseDal.QueryData(x => x.TaskType == UtilConvert.ObjToInt(TaskTypeEnum.Inbound) && x.CreateDate >= date && x.CreateDate <= dateTody);
+                    // Each window runs from midnight of one day up to, not including, midnight of
+                    // the next, so a task created exactly at midnight is counted in one day.
+                    var ReTranCount = BaseDal.QueryData(x => x.TaskType == UtilConvert.ObjToInt(TaskTypeEnum.Inbound) && x.CreateDate >= date && x.CreateDate < dateTody);
 
                     // Moving the upper bound down to this day's start makes the next window the
                     // previous day.
                     dateTody = date;
                     // The label is the window's start day, for example "03-14" for tasks from
-                    // 03-14 00:00 up to and including 03-15 00:00.
+                    // 03-14 00:00 up to 03-15 00:00.
                     vs.Add(new { y = date.ToString("MM-dd"), a = ReTranCount.Count() });
                 }
 

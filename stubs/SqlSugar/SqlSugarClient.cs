@@ -87,7 +87,7 @@ namespace SqlSugar
             PropertyInfo identity = entity.GetType().GetProperties().FirstOrDefault(p => p.GetCustomAttribute<SugarColumn>()?.IsIdentity == true);
             string method = identity == null ? nameof(InsertRow) : nameof(InsertRowWithIdentity);
             int result = (int)typeof(SqlSugarClient).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static)
-                .MakeGenericMethod(entity.GetType()).Invoke(null, new[] { _db, entity });
+                .MakeGenericMethod(entity.GetType()).Invoke(null, BindingFlags.DoNotWrapExceptions, null, new[] { _db, entity }, null);
             if (identity != null && setIdentity)
             {
                 identity.SetValue(entity, result);
@@ -180,7 +180,7 @@ namespace SqlSugar
             MethodInfo create = typeof(SqlSugarClient).GetMethod(nameof(SqlSugarClient.CreateTable), BindingFlags.NonPublic | BindingFlags.Static);
             foreach (Type type in entityTypes)
             {
-                create.MakeGenericMethod(type).Invoke(null, new object[] { _db });
+                create.MakeGenericMethod(type).Invoke(null, BindingFlags.DoNotWrapExceptions, null, new object[] { _db }, null);
             }
         }
     }

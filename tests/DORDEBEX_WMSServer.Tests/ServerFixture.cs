@@ -58,20 +58,18 @@ namespace DORDEBEX_WMSServer.Tests
         /// </summary>
         public void Reset()
         {
+            List<string> names = new List<string>();
+            Execute("SELECT name FROM sqlite_master WHERE type = 'table' AND name LIKE 'Dt_%'", reader => names.Add(reader.GetString(0)));
+            names.ForEach(name => Execute($"DELETE FROM [{name}]"));
+            StandInLines.Clear();
+        }
+
+        public void Execute(string sql, Action<SqliteDataReader> row = null)
+        {
             using SqliteConnection connection = new SqliteConnection($"Data Source={_databasePath}");
             connection.Open();
-            using SqliteCommand tables = new SqliteCommand("SELECT name FROM sqlite_master WHERE type = 'table' AND name LIKE 'Dt_%'", connection);
-            List<string> names = new List<string>();
-            using (SqliteDataReader reader = tables.ExecuteReader())
-            {
-                while (reader.Read()) names.Add(reader.GetString(0));
-            }
-            foreach (string name in names)
-            {
-                using SqliteCommand delete = new SqliteCommand($"DELETE FROM [{name}]", connection);
-                delete.ExecuteNonQuery();
-            }
-            StandInLines.Clear();
+            using SqliteDataReader reader = new SqliteCommand(sql, connection).ExecuteReader();
+            while (reader.Read()) row?.Invoke(reader);
         }
 
         public void Add<T>(params T[] rows) where T : class, new()
