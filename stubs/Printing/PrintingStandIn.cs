@@ -6,12 +6,7 @@ namespace System.Drawing
     {
         public Font(string familyName, float emSize)
         {
-            Name = familyName;
-            Size = emSize;
         }
-
-        public string Name { get; }
-        public float Size { get; }
     }
 
     public class Brush

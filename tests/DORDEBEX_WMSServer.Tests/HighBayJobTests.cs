@@ -43,6 +43,18 @@ namespace DORDEBEX_WMSServer.Tests
             return _server.Rows<Dt_OutboundOrderDetail>(x => x.OrderId == orderId).Single().Id;
         }
 
+        /// <summary>
+        /// P2 (material MAT, asked for by the returned order detail) stands in L1-2 behind P3 in L1-1; column 2 is free.
+        /// </summary>
+        int WalledInPallet()
+        {
+            Pair(1, LocationStatusEnum.InStock, LocationStatusEnum.InStock);
+            Pair(2);
+            Stock("P3", "L1-1", StockStatusEmun.InComplete, ("OTHER", 1));
+            Stock("P2", "L1-2", StockStatusEmun.InComplete, ("MAT", 6));
+            return OrderDetail("MAT", 6);
+        }
+
         int LocationStatus(string code) => _server.Rows<Dt_LocationInfo>(x => x.LocationCode == code).Single().LocationStatus;
         Dt_Task Task(TaskTypeEnum type) => _server.Rows<Dt_Task>(x => x.TaskType == (int)type).Single();
         Dt_StockInfo StockOf(string palletCode) => _server.Rows<Dt_StockInfo>(x => x.PalletCode == palletCode).SingleOrDefault();
@@ -171,11 +183,7 @@ namespace DORDEBEX_WMSServer.Tests
         [Fact]
         public void GenerateOutboundTasks_RelocatesAWalledInPalletFirst_ThenRelocationAndOutboundComplete()
         {
-            Pair(1, LocationStatusEnum.InStock, LocationStatusEnum.InStock);
-            Pair(2);
-            Stock("P3", "L1-1", StockStatusEmun.InComplete, ("OTHER", 1));
-            Stock("P2", "L1-2", StockStatusEmun.InComplete, ("MAT", 6));
-            int detailId = OrderDetail("MAT", 6);
+            int detailId = WalledInPallet();
             _server.Add(new Dt_AreaInfo { AreaCode = "SJQ" });
             int shelfArea = _server.Rows<Dt_AreaInfo>().Single().Id;
             _server.Add(new Dt_AreaRouter { StartArea = "OUT1", NextArea = "SJQ" });
@@ -208,11 +216,7 @@ namespace DORDEBEX_WMSServer.Tests
         [Fact]
         public void OutboundTaskCancel_And_RelocationTaskCancel_PutThePalletsBack()
         {
-            Pair(1, LocationStatusEnum.InStock, LocationStatusEnum.InStock);
-            Pair(2);
-            Stock("P3", "L1-1", StockStatusEmun.InComplete, ("OTHER", 1));
-            Stock("P2", "L1-2", StockStatusEmun.InComplete, ("MAT", 6));
-            Ok("GenerateOutboundTasks", new[] { OrderDetail("MAT", 6) });
+            Ok("GenerateOutboundTasks", new[] { WalledInPallet() });
 
             Assert.True(Ok("RelocationTaskCancel", Task(TaskTypeEnum.Reshelving)));
             Assert.True(Ok("OutboundTaskCancel", Task(TaskTypeEnum.Outbound)));
