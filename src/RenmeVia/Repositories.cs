@@ -42,12 +42,7 @@ namespace RenmeVia
 
         public Dt_StockInfo GetStockInfo(string palletCode)
         {
-            Dt_StockInfo stockInfo = QueryFirst(x => x.PalletCode == palletCode);
-            if (stockInfo != null)
-            {
-                stockInfo.Details = Db.Queryable<Dt_StockInfoDetail>().Where(x => x.StockId == stockInfo.Id).ToList();
-            }
-            return stockInfo;
+            return WithDetails(QueryFirst(x => x.PalletCode == palletCode));
         }
 
         /// <summary>
@@ -57,7 +52,16 @@ namespace RenmeVia
         {
             List<string> locationCodes = Db.Queryable<Dt_LocationInfo>().Where(x => x.RoadwayNo == roadwayNo && x.LocationStatus == (int)StatusEnum.Free).Select(x => x.LocationCode).ToList();
             return QueryData(x => locationCodes.Contains(x.LocationCode) && x.StockStatus == (int)StockStatusEmun.InComplete)
-                .Select(x => GetStockInfo(x.PalletCode)).FirstOrDefault(x => x.Details.Count == 0);
+                .Select(WithDetails).FirstOrDefault(x => x.Details.Count == 0);
+        }
+
+        Dt_StockInfo WithDetails(Dt_StockInfo stockInfo)
+        {
+            if (stockInfo != null)
+            {
+                stockInfo.Details = Db.Queryable<Dt_StockInfoDetail>().Where(x => x.StockId == stockInfo.Id).ToList();
+            }
+            return stockInfo;
         }
 
         public List<Dt_StockInfo> GetStockInfosByPalletCodes(List<string> palletCodes)
