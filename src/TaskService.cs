@@ -629,15 +629,10 @@ namespace RenmeVia
                 taskSuspend.taskNo = dt.TaskNum.ToString();
                 i.detail.Add(taskSuspend);
                 agv.data = i;
-                // The request body object is placed into the URL through its string form.
-                WebResponseContent webUpper = HttpHelper.Post<WebResponseContent>(url + "AGVTaskSuspend/" + agv, "暂停任务", "");
-                // The task is moved to history as finished only after the platform accepts the
-                // suspend request. A refused request leaves the task row in place.
+                // A suspended task stays a live task, so that it can be recovered.
+                WebResponseContent webUpper = HttpHelper.Post<WebResponseContent>(url + "AGVTaskSuspend/", agv, "暂停任务");
                 if (webUpper.success)
                 {
-                    int Status = UtilConvert.ObjToInt(AGVTaskStatusEnum.任务完成);
-                    _taskHtyService.AddTaskHty(dt, Status);
-                    Repository.DeleteData(dt);
                     return WebResponseContent.Instance.OK();
                 }
                 return WebResponseContent.Instance.Error(webUpper.msg);
@@ -666,7 +661,7 @@ namespace RenmeVia
                 taskRecovery.taskNo = dt.TaskNum.ToString();
                 i.detail.Add(taskRecovery);
                 agv.data = i;
-                WebResponseContent webUpper = HttpHelper.Post<WebResponseContent>(url + "AGVTaskRecovery/" + agv, "恢复任务", "");
+                WebResponseContent webUpper = HttpHelper.Post<WebResponseContent>(url + "AGVTaskRecovery/", agv, "恢复任务");
                 if (webUpper.success)
                 {
                     return WebResponseContent.Instance.OK();
@@ -1503,13 +1498,18 @@ namespace RenmeVia
                     }
                 }
 
-                // Each processed detail is moved to history. An order with no New details left is
-                // finished and moved to history too; otherwise it is marked Executing.
+                // Each processed detail is moved to history. With the last of its details in this
+                // batch, an order with no New details left is finished and moved to history too;
+                // otherwise it is marked Executing.
                 if (outboundOrderDetails != null && outboundOrderDetails.Count() > 0)
                 {
                     for (int i = 0; i < outboundOrderDetails.Count(); i++)
                     {
                         _outboundService.OutboundOrderDetailService.Repository.DeleteAndMoveIntoHty(outboundOrderDetails[i], App.User.UserId == 0 ? OperateType.自动 : OperateType.手动);
+                        if (outboundOrderDetails.Skip(i + 1).Any(x => x.OrderId == outboundOrderDetails[i].OrderId))
+                        {
+                            continue;
+                        }
 
                         Dt_OutboundOrder dt_OutboundOrder = _outboundService.OutboundOrderService.Repository.QueryFirst(x => x.Id == outboundOrderDetails[i].OrderId);
 
@@ -1622,15 +1622,13 @@ namespace RenmeVia
                                 }
                                 else
                                 {
-                                    WebResponseContent.Instance.Error("货位被锁定不可出库");
-                                    break;
+                                    throw new Exception("货位被锁定不可出库");
                                 }
                             }
                         }
                         else
                         {
-                            WebResponseContent.Instance.Error("任务异常");
-                            break;
+                            throw new Exception("任务异常");
                         }
                     }
                     return (receiveTasks, executeTasks);
@@ -1643,7 +1641,7 @@ namespace RenmeVia
                     throw new Exception($"生成移库任务失败");
                 }
             }
-            catch (Exception)
+            catch (Exception) when (task.Count == 0)
             {
                 return (null, null);
             }
@@ -1870,6 +1868,7 @@ namespace RenmeVia
             }
             catch (Exception ex)
             {
+                _unitOfWorkManage.RollbackTran();
                 return WebResponseContent.Instance.Error(ex.Message);
             }
         }

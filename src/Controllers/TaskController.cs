@@ -46,7 +46,7 @@ namespace DORDEBEX_WMSServer.Controllers
         [HttpPost("AGVTaskRecoverys")] public WebResponseContent AGVTaskRecoverys(int tasknum) => _service.AGVTaskRecoverys(tasknum);
         [HttpPost("TaskCompleted")] public WebResponseContent TaskCompleted(int taskNum) => _service.TaskCompleted(taskNum);
         [HttpPost("TaskCancel")] public WebResponseContent TaskCancel(int taskNum) => _service.TaskCancel(taskNum);
-        [HttpPost("PrintStatusUp")] public WebResponseContent PrintStatusUp(int tasknum, string palletCode) => _service.PrintStatusUp(tasknum, palletCode);
+        [HttpPost("PrintStatusUp")] public WebResponseContent PrintStatusUp(int tasknum, string palletCode) => _service.PrintStatusUp(tasknum, palletCode ?? "");
         [HttpPost("Main")] public void Main() => _service.Main();
         [HttpPost("GetTaskInfo")] public WebResponseContent GetTaskInfo() => _service.GetTaskInfo();
         [HttpPost("OutboundTask")] public WebResponseContent OutboundTask(TaskDTO taskDTO) => _service.OutboundTask(taskDTO);

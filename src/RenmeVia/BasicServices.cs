@@ -3,6 +3,7 @@ using DORDEBEX_Core.BaseRepository;
 using DORDEBEX_Core.BaseServices;
 using DORDEBEX_IBasicService;
 using DORDEBEX_IRecordService;
+using DORDEBEX_IStockRepository;
 using DORDEBEX_Model.Models;
 
 namespace RenmeVia
@@ -92,11 +93,13 @@ namespace RenmeVia
     {
         readonly IRepository<Dt_RoadwayInfo> _roadwayRepository;
         readonly ILocationStatusChangeRecordSetvice _locationStatusChangeRecordSetvice;
+        readonly IStockInfoRepository _stockInfoRepository;
 
-        public LocationInfoService(IRepository<Dt_LocationInfo> BaseDal, IRepository<Dt_RoadwayInfo> roadwayRepository, ILocationStatusChangeRecordSetvice locationStatusChangeRecordSetvice) : base(BaseDal)
+        public LocationInfoService(IRepository<Dt_LocationInfo> BaseDal, IRepository<Dt_RoadwayInfo> roadwayRepository, ILocationStatusChangeRecordSetvice locationStatusChangeRecordSetvice, IStockInfoRepository stockInfoRepository) : base(BaseDal)
         {
             _roadwayRepository = roadwayRepository;
             _locationStatusChangeRecordSetvice = locationStatusChangeRecordSetvice;
+            _stockInfoRepository = stockInfoRepository;
         }
 
         public IRepository<Dt_LocationInfo> Repository => BaseDal;
@@ -174,11 +177,13 @@ namespace RenmeVia
         }
 
         /// <summary>
-        /// 移库释放: the location holds the pallet again
+        /// 移库释放: the location holds the pallet again, an empty pallet (no details) as StatusEnum.Free, else InStock
         /// </summary>
         public void RelocationFree(Dt_LocationInfo location, int taskNum)
         {
-            ChangeStatus(location, (int)LocationStatusEnum.InStock, (int)StockChangeType.Inbound, taskNum);
+            Dt_StockInfo stockInfo = _stockInfoRepository.QueryFirst(x => x.LocationCode == location.LocationCode);
+            bool emptyPallet = stockInfo != null && _stockInfoRepository.GetStockInfo(stockInfo.PalletCode).Details.Count == 0;
+            ChangeStatus(location, emptyPallet ? (int)StatusEnum.Free : (int)LocationStatusEnum.InStock, (int)StockChangeType.Inbound, taskNum);
         }
 
         void ChangeStatus(Dt_LocationInfo location, int status, int changeType, int taskNum)

@@ -52,6 +52,8 @@ namespace RenmeVia
         readonly IRepository<Dt_StockInfoDetail> _stockInfoDetailRepository;
         readonly IRepository<Dt_LocationInfo> _locationInfoRepository;
         readonly IRepository<Dt_OutStockLockInfo> _outStockLockInfoRepository;
+        // The pallets given out in this request and not yet saved: a later detail of the same batch does not get them.
+        readonly List<int> _assignedStockIds = new List<int>();
 
         public OutboundOrderDetailService(IRepository<Dt_OutboundOrderDetail> BaseDal, IStockInfoRepository stockInfoRepository, IRepository<Dt_StockInfoDetail> stockInfoDetailRepository, IRepository<Dt_LocationInfo> locationInfoRepository, IRepository<Dt_OutStockLockInfo> outStockLockInfoRepository) : base(BaseDal)
         {
@@ -96,6 +98,7 @@ namespace RenmeVia
                 }
                 if (assignQuantity > 0)
                 {
+                    _assignedStockIds.Add(stockInfo.Id);
                     stockInfos.Add(stockInfo);
                     locationInfos.Add(_locationInfoRepository.QueryFirst(x => x.LocationCode == stockInfo.LocationCode));
                     outStockLockInfos.Add(new Dt_OutStockLockInfo
@@ -139,7 +142,7 @@ namespace RenmeVia
         {
             List<int> stockIds = _stockInfoDetailRepository.QueryData(x => x.MaterielCode == materielCode).Where(x => x.StockQuantity > x.OutboundQuantity).Select(x => x.StockId).ToList();
             List<string> locationCodes = _locationInfoRepository.QueryData(x => x.LocationStatus == (int)LocationStatusEnum.InStock).Select(x => x.LocationCode).ToList();
-            return _stockInfoRepository.QueryData(x => stockIds.Contains(x.Id) && x.StockStatus == (int)StockStatusEmun.InComplete && locationCodes.Contains(x.LocationCode))
+            return _stockInfoRepository.QueryData(x => stockIds.Contains(x.Id) && x.StockStatus == (int)StockStatusEmun.InComplete && locationCodes.Contains(x.LocationCode) && !_assignedStockIds.Contains(x.Id))
                 .OrderBy(x => x.CreateDate).Select(x => _stockInfoRepository.GetStockInfo(x.PalletCode)).ToList();
         }
     }

@@ -188,22 +188,25 @@ namespace DORDEBEX_WMSServer.Tests
         }
 
         [Fact]
-        public void AgvPlatformCalls_ReachTheStandIn_AndEndMovesTheTaskToHistory()
+        public void AgvPlatformCalls_ReachTheStandIn_EndMovesTheTaskToHistory_AndASuspendedTaskIsRecovered()
         {
             _server.Add(AgvTask(41, "S", "T"), AgvTask(42, "S", "T"));
 
-            foreach (string job in new[] { "AGVTaskrevokes", "AGVTaskConts", "AGVTaskRecoverys", "AGVTaskEnds" })
+            foreach (string job in new[] { "AGVTaskrevokes", "AGVTaskConts", "AGVTaskEnds" })
             {
                 Assert.True(_server.Post($"Task/{job}?tasknum=41").GetProperty("status").GetBoolean(), job);
             }
-            Assert.True(_server.Post("Task/AGVTaskSuspends?tasknum=42").GetProperty("status").GetBoolean());
+            foreach (string job in new[] { "AGVTaskSuspends", "AGVTaskRecoverys" })
+            {
+                Assert.True(_server.Post($"Task/{job}?tasknum=42").GetProperty("status").GetBoolean(), job);
+            }
 
             Assert.Contains(_server.StandInLines, x => x.StartsWith("POST /agv/taskManage") && x.Contains("\"taskState\":\"90\"") && x.Contains("\"taskNo\":\"41\""));
             Assert.Contains(_server.StandInLines, x => x.Contains("\"goBack\":\"1\""));
-            Assert.Contains(_server.StandInLines, x => x.StartsWith("POST /api/Task/AGVTaskRecovery/"));
-            Assert.Contains(_server.StandInLines, x => x.StartsWith("POST /api/Task/AGVTaskSuspend/"));
-            Assert.Equal(new[] { 41, 42 }, _server.Rows<Dt_Task_Hty>().Select(x => x.TaskNum).OrderBy(x => x));
-            Assert.Empty(_server.Rows<Dt_Task>());
+            Assert.Contains("POST /api/Task/AGVTaskSuspend/ {\"data\":{\"detail\":[{\"taskNo\":\"42\"}]}}", _server.StandInLines);
+            Assert.Contains("POST /api/Task/AGVTaskRecovery/ {\"data\":{\"detail\":[{\"taskNo\":\"42\"}]}}", _server.StandInLines);
+            Assert.Equal(41, _server.Rows<Dt_Task_Hty>().Single().TaskNum);
+            Assert.Equal(42, _server.Rows<Dt_Task>().Single().TaskNum);
         }
 
         [Fact]
@@ -224,9 +227,11 @@ namespace DORDEBEX_WMSServer.Tests
         }
 
         [Fact]
-        public void PrintStatusUp_MarksTheTaskPrinted_AndMainPrintsTheLabel()
+        public void PrintStatusUp_MarksATaskWithoutPalletCodePrinted_AndMainPrintsTheLabel()
         {
-            _server.Add(AgvTask(61, "HC-61", "T", AGVTaskStatusEnum.任务执行中));
+            Dt_Task task = AgvTask(61, "HC-61", "T", AGVTaskStatusEnum.任务执行中);
+            task.PalletCode = "";
+            _server.Add(task);
             TextWriter console = Console.Out;
             StringWriter printed = new StringWriter();
             Console.SetOut(printed);
@@ -240,7 +245,7 @@ namespace DORDEBEX_WMSServer.Tests
             }
 
             Assert.Contains("放货货位位：HC-61", printed.ToString());
-            Assert.True(_server.Post("Task/PrintStatusUp?tasknum=61&palletCode=P61").GetProperty("status").GetBoolean());
+            Assert.True(_server.Post("Task/PrintStatusUp?tasknum=61&palletCode=").GetProperty("status").GetBoolean());
             Assert.Equal((int)PrintEnum.已打印, _server.Rows<Dt_Task>().Single().Status);
         }
 

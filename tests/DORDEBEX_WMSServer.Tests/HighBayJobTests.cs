@@ -35,12 +35,16 @@ namespace DORDEBEX_WMSServer.Tests
             _server.Add(details.Select(x => new Dt_StockInfoDetail { StockId = stockId, MaterielCode = x.material, StockQuantity = x.quantity, OrderNo = "PO-1" }).ToArray());
         }
 
-        int OrderDetail(string material, decimal quantity, OrderDetailStatusEnum status = OrderDetailStatusEnum.New)
+        int OrderDetail(string material, decimal quantity, string orderNo = null)
         {
-            _server.Add(new Dt_OutboundOrder { OrderNo = "SO-" + material, OrderStatus = (int)OutboundStatusEnum.New });
-            int orderId = _server.Rows<Dt_OutboundOrder>(x => x.OrderNo == "SO-" + material).Single().Id;
-            _server.Add(new Dt_OutboundOrderDetail { OrderId = orderId, MaterielCode = material, OrderQuantity = quantity, OrderDetailStatus = (int)status });
-            return _server.Rows<Dt_OutboundOrderDetail>(x => x.OrderId == orderId).Single().Id;
+            orderNo ??= "SO-" + material;
+            if (!_server.Rows<Dt_OutboundOrder>(x => x.OrderNo == orderNo).Any())
+            {
+                _server.Add(new Dt_OutboundOrder { OrderNo = orderNo, OrderStatus = (int)OutboundStatusEnum.New });
+            }
+            int orderId = _server.Rows<Dt_OutboundOrder>(x => x.OrderNo == orderNo).Single().Id;
+            _server.Add(new Dt_OutboundOrderDetail { OrderId = orderId, MaterielCode = material, OrderQuantity = quantity, OrderDetailStatus = (int)OrderDetailStatusEnum.New });
+            return _server.Rows<Dt_OutboundOrderDetail>(x => x.OrderId == orderId).Max(x => x.Id);
         }
 
         /// <summary>
@@ -55,10 +59,23 @@ namespace DORDEBEX_WMSServer.Tests
             return OrderDetail("MAT", 6);
         }
 
+        /// <summary>
+        /// Pallet i (from 1) stored in the front location Li-1, with a free Li-2 behind it.
+        /// </summary>
+        void FrontPallets(params (string palletCode, string material, decimal quantity)[] pallets)
+        {
+            for (int i = 1; i <= pallets.Length; i++)
+            {
+                Pair(i, front: LocationStatusEnum.InStock);
+                Stock(pallets[i - 1].palletCode, $"L{i}-1", StockStatusEmun.InComplete, (pallets[i - 1].material, pallets[i - 1].quantity));
+            }
+        }
+
         int LocationStatus(string code) => _server.Rows<Dt_LocationInfo>(x => x.LocationCode == code).Single().LocationStatus;
         Dt_Task Task(TaskTypeEnum type) => _server.Rows<Dt_Task>(x => x.TaskType == (int)type).Single();
         Dt_StockInfo StockOf(string palletCode) => _server.Rows<Dt_StockInfo>(x => x.PalletCode == palletCode).SingleOrDefault();
         bool Ok(string route, object body = null) => _server.Post("Task/" + route, body).GetProperty("status").GetBoolean();
+        string Message(string route, object body = null) => _server.Post("Task/" + route, body).GetProperty("message").GetString();
 
         [Fact]
         public void Inbound_GoesToDepthTwoBehindAFreeFront_ThenCompletes()
@@ -226,6 +243,72 @@ namespace DORDEBEX_WMSServer.Tests
             Assert.Equal((int)LocationStatusEnum.InStock, LocationStatus("L1-2"));
             Assert.Equal(0, _server.Rows<Dt_StockInfoDetail>(x => x.MaterielCode == "MAT").Single().OutboundQuantity);
             Assert.Equal(2, _server.Rows<Dt_Task_Hty>().Count);
+        }
+
+        [Fact]
+        public void GenerateOutboundTasks_MovesTwoDetailsOfOneOrderAndTheFinishedOrderToHistory()
+        {
+            FrontPallets(("P4", "MAT", 5), ("P5", "OTHER", 1));
+
+            Assert.True(Ok("GenerateOutboundTasks", new[] { OrderDetail("MAT", 5, "SO-2"), OrderDetail("OTHER", 1, "SO-2") }));
+
+            Assert.Equal(2, _server.Rows<Dt_OutboundOrderDetail_Hty>().Count);
+            Assert.Equal((int)OutboundStatusEnum.Finished, _server.Rows<Dt_OutboundOrder_Hty>().Single().OrderStatus);
+            Assert.Empty(_server.Rows<Dt_OutboundOrder>());
+        }
+
+        [Fact]
+        public void GenerateOutboundTasks_GivesAPalletToOnlyOneDetailOfTheBatch()
+        {
+            FrontPallets(("PH1", "MAT-H", 5), ("PH2", "MAT-H", 10));
+            int first = OrderDetail("MAT-H", 5, "SO-5"), second = OrderDetail("MAT-H", 5, "SO-6");
+
+            Assert.True(Ok("GenerateOutboundTasks", new[] { first, second }));
+
+            List<Dt_OutStockLockInfo> lockInfos = _server.Rows<Dt_OutStockLockInfo>();
+            Assert.Equal(("PH1", "PH2"), (lockInfos.Single(x => x.OrderDetailId == first).PalletCode, lockInfos.Single(x => x.OrderDetailId == second).PalletCode));
+            Assert.Equal(new[] { "PH1", "PH2" }, _server.Rows<Dt_Task>().Select(x => x.PalletCode).OrderBy(x => x));
+        }
+
+        [Fact]
+        public void RefusalsOfTheRelocationCheck_ReachTheCaller_AndNothingIsKept()
+        {
+            Pair(1, LocationStatusEnum.Locked, LocationStatusEnum.InStock);
+            Stock("P6", "L1-2", StockStatusEmun.InComplete, ("MAT", 6));
+            _server.Add(new Dt_Task { TaskNum = 1, TaskType = (int)TaskTypeEnum.Inbound, SourceAddress = "IN1", TargetAddress = "L1-1" });
+            Pair(3, LocationStatusEnum.InStock, LocationStatusEnum.InStock);
+            Stock("P3", "L3-1", StockStatusEmun.InComplete, ("OTHER", 1));
+            Stock("P7", "L3-2", StockStatusEmun.InComplete, ("MAT2", 6));
+            _server.Add(Location("L4-1", 4, 1, (int)LocationStatusEnum.InStock), Location("L4-2", 4, 2, (int)StatusEnum.Free));
+            Stock("P8", "L4-1", StockStatusEmun.InComplete, ("OTHER", 1));
+            Stock("E4", "L4-2", StockStatusEmun.InComplete);
+
+            Assert.Equal("货位被锁定不可出库", Message("GenerateOutboundTasks", new[] { OrderDetail("MAT", 6) }));
+            Assert.Equal("生成移库任务失败", Message("GenerateOutboundTasks", new[] { OrderDetail("MAT2", 6) }));
+            Assert.Equal("生成移库任务失败", Message("PalletOutboundTask?roadwayNo=R1&endStation=IN1"));
+
+            Assert.Equal(new[] { 1, 2, 2, 2, 2, 12 }, _server.Rows<Dt_LocationInfo>().OrderBy(x => x.LocationCode).Select(x => x.LocationStatus));
+            Assert.All(_server.Rows<Dt_StockInfo>(), x => Assert.Equal((int)StockStatusEmun.InComplete, x.StockStatus));
+            Assert.All(_server.Rows<Dt_OutboundOrderDetail>(), x => Assert.Equal((int)OrderDetailStatusEnum.New, x.OrderDetailStatus));
+            Assert.Empty(_server.Rows<Dt_OutStockLockInfo>());
+            Assert.Single(_server.Rows<Dt_Task>());
+            Assert.DoesNotContain(_server.StandInLines, x => x.Contains("ReceiveTask"));
+        }
+
+        [Theory]
+        [InlineData("RelocationTaskCompleted", "L2-2")]
+        [InlineData("RelocationTaskCancel", "L1-1")]
+        public void ARelocatedEmptyPallet_StaysAnEmptyPalletInTheStore(string job, string locationCode)
+        {
+            Pair(1, back: LocationStatusEnum.InStock, frontStatus: (int)StatusEnum.Free);
+            Pair(2);
+            Stock("E1", "L1-1", StockStatusEmun.InComplete);
+            Stock("P2", "L1-2", StockStatusEmun.InComplete, ("MAT", 6));
+            Ok("GenerateOutboundTasks", new[] { OrderDetail("MAT", 6) });
+
+            Assert.True(Ok(job, Task(TaskTypeEnum.Reshelving)));
+
+            Assert.Equal((int)StatusEnum.Free, LocationStatus(locationCode));
         }
     }
 }

@@ -107,16 +107,16 @@ namespace DORDEBEX_WMSServer.Tests
         }
 
         [Fact]
-        public void RelocationTasks_HandsOnTheTasksBeforeOneWhoseLocationIsMissing()
+        public void RelocationTasks_RefusesTheBatchWhenATaskLocationIsMissing()
         {
             HighBay(("L1-1", 1, 1, LocationStatusEnum.InStock));
             using IServiceScope scope = _server.Factory.Services.CreateScope();
             TaskService service = (TaskService)scope.ServiceProvider.GetRequiredService<ITaskService>();
             Dt_Task stored = new Dt_Task { TaskNum = 1, SourceAddress = "L1-1", Roadway = "R1" };
 
-            var relocations = service.RelocationTasks(new List<Dt_Task> { stored, new Dt_Task { TaskNum = 2, SourceAddress = "NONE", Roadway = "R1" } });
+            Exception refusal = Assert.Throws<Exception>(() => service.RelocationTasks(new List<Dt_Task> { stored, new Dt_Task { TaskNum = 2, SourceAddress = "NONE", Roadway = "R1" } }));
 
-            Assert.Equal(new[] { stored }, relocations.executeTasks);
+            Assert.Equal("任务异常", refusal.Message);
         }
 
         [Fact]
