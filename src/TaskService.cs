@@ -2379,8 +2379,9 @@ namespace RenmeVia
                 //记录货位异动
                 _recordService.LocationStatusChangeRecordSetvice.AddLocationStatusChangeRecord(locationInfo, locationInfoStatus, StockChangeType.Outbound.ObjToInt(), stockInfo.Details?.FirstOrDefault()?.OrderNo ?? "", task.TaskNum);
                 _recordService.StockQuantityChangeRecordService.AddStockChangeRecord(stockInfo, stockInfo.Details, newQuaitity, stockInfo.Details.Sum(x => x.StockQuantity) - newQuaitity, StockChangeType.Outbound, task.TaskNum);
+                WebResponseContent content = (OnOutboundTaskCompleted?.Invoke(task)) ?? WebResponseContent.Instance.OK();
                 _unitOfWorkManage.CommitTran();
-                return ((OnOutboundTaskCompleted?.Invoke(task)) ?? WebResponseContent.Instance.OK());
+                return content;
             }
             catch (Exception ex)
             {
@@ -2612,7 +2613,7 @@ namespace RenmeVia
                 _basicService.LocationInfoService.Repository.UpdateData(locationInfo);
 
                 //更新任务状态
-                task.TaskStatus = UtilConvert.ObjToInt(OutTaskStatusEnum.Executing);
+                task.TaskStatus = UtilConvert.ObjToInt(OutTaskStatusEnum.Cancel);
 
                 Repository.DeleteAndMoveIntoHty(task, App.User.UserId == 0 ? OperateType.自动 : OperateType.手动);
                 newQuaitity = stockInfo.Details.Where(x => x.Id != 0).Sum(x => x.StockQuantity);
@@ -2659,7 +2660,7 @@ namespace RenmeVia
                 stockInfo.StockStatus = UtilConvert.ObjToInt(StockStatusEmun.InComplete);
                 _stockService.StockInfoService.Repository.UpdateData(stockInfo);
                 //更新任务状态
-                task.TaskStatus = UtilConvert.ObjToInt(OutTaskStatusEnum.Executing);
+                task.TaskStatus = UtilConvert.ObjToInt(OutTaskStatusEnum.Cancel);
 
                 Repository.DeleteAndMoveIntoHty(task, App.User.UserId == 0 ? OperateType.自动 : OperateType.手动);
 
@@ -2950,9 +2951,10 @@ namespace RenmeVia
             });
         }
         /// <summary>
-        /// Completing an outbound task calls this delegate after the commit, so each finished
-        /// outbound task immediately creates a follow-up carry task through ShelfOutboundCarry. Its
-        /// result becomes the caller's result, and OK is used only when the delegate is null.
+        /// Completing an outbound task calls this delegate before the commit, so each finished
+        /// outbound task immediately creates a follow-up carry task through ShelfOutboundCarry, and
+        /// a failed carry task rolls the completion back. Its result becomes the caller's result,
+        /// and OK is used only when the delegate is null.
         /// </summary>
         public Func<Dt_Task, WebResponseContent> OnOutboundTaskCompleted { get { return ShelfOutboundCarry; } }
     }

@@ -48,7 +48,8 @@ namespace DORDEBEX_Common
         OutNew = 200,
         下发未上报 = 201,
         Executing = 202,
-        Complete = 203
+        Complete = 203,
+        Cancel = 204
     }
 
     /// <summary>

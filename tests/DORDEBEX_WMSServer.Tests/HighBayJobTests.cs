@@ -201,11 +201,6 @@ namespace DORDEBEX_WMSServer.Tests
         public void GenerateOutboundTasks_RelocatesAWalledInPalletFirst_ThenRelocationAndOutboundComplete()
         {
             int detailId = WalledInPallet();
-            _server.Add(new Dt_AreaInfo { AreaCode = "SJQ" });
-            int shelfArea = _server.Rows<Dt_AreaInfo>().Single().Id;
-            _server.Add(new Dt_AreaRouter { StartArea = "OUT1", NextArea = "SJQ" });
-            _server.Add(new Dt_CachePoint { PointCode = "SJ-01", AreaId = shelfArea });
-
             Assert.True(Ok("GenerateOutboundTasks", new[] { detailId }));
 
             Dt_Task relocation = Task(TaskTypeEnum.Reshelving);
@@ -222,6 +217,13 @@ namespace DORDEBEX_WMSServer.Tests
             Assert.Equal((int)LocationStatusEnum.InStock, LocationStatus("L2-2"));
             Assert.Equal((int)LocationStatusEnum.Free, LocationStatus("L1-1"));
 
+            Assert.Equal("未找到路由信息!", Message("OutboundTaskCompleted", outbound));
+            Assert.NotNull(StockOf("P2"));
+            Assert.Equal(outbound.TaskNum, Task(TaskTypeEnum.Outbound).TaskNum);
+            _server.Add(new Dt_AreaInfo { AreaCode = "SJQ" });
+            int shelfArea = _server.Rows<Dt_AreaInfo>().Single().Id;
+            _server.Add(new Dt_AreaRouter { StartArea = "OUT1", NextArea = "SJQ" });
+            _server.Add(new Dt_CachePoint { PointCode = "SJ-01", AreaId = shelfArea });
             Assert.True(Ok("OutboundTaskCompleted", outbound));
             Assert.Null(StockOf("P2"));
             Assert.Single(_server.Rows<Dt_StockInfoDetail_Hty>());
