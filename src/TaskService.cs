@@ -291,22 +291,17 @@ namespace RenmeVia
 
         public Dt_Task GetTasks()
         {
-            WebResponseContent webResponse = new WebResponseContent();
-            Expression<Func<Dt_Task, bool>> expression = x => true;
             // This returns one task in 任务新建 state, in no defined order.
             return Repository.QueryFirst(x => x.TaskStatus == UtilConvert.ObjToInt(AGVTaskStatusEnum.任务新建));
         }
         public Dt_Task GetTasksout()
         {
-            WebResponseContent webResponse = new WebResponseContent();
             // This picks one outbound task in progress whose source contains 原材料.
             return Repository.QueryFirst(x => x.TaskType == UtilConvert.ObjToInt(TaskTypeEnum.Outbound) && x.SourceAddress.Contains("原材料") && x.TaskStatus == UtilConvert.ObjToInt(AGVTaskStatusEnum.任务执行中));
         }
 
         public Dt_CachePoint GetTasksoin()
         {
-            WebResponseContent webResponse = new WebResponseContent();
-            Expression<Func<Dt_CachePoint, bool>> expression = x => true;
             return _basicService.CachePointService.Repository.QueryFirst(x => x.PointCode.Contains("成品库") && x.PointStatus == UtilConvert.ObjToInt(LocationStatusEnum.InStock));
         }
         /// <summary>
@@ -469,7 +464,6 @@ namespace RenmeVia
         {
             try
             {
-                WebResponseContent webResponse = new WebResponseContent();
                 Dt_Task dt = Repository.QueryFirst(x => x.TaskNum == tasknum);
 
 
@@ -525,7 +519,6 @@ namespace RenmeVia
         {
             try
             {
-                WebResponseContent webResponse = new WebResponseContent();
                 Dt_Task dt = Repository.QueryFirst(x => x.TaskNum == tasknum);
 
                 AGVEunm.AGVTaskCont agv = new AGVEunm.AGVTaskCont();
@@ -570,7 +563,6 @@ namespace RenmeVia
         {
             try
             {
-                WebResponseContent webResponse = new WebResponseContent();
                 Dt_Task dt = Repository.QueryFirst(x => x.TaskNum == tasknum);
 
                 AGVEunm.AGVTaskEnd agv = new AGVEunm.AGVTaskEnd();
@@ -620,7 +612,6 @@ namespace RenmeVia
         {
             try
             {
-                WebResponseContent webResponse = new WebResponseContent();
                 Dt_Task dt = Repository.QueryFirst(x => x.TaskNum == tasknum);
 
                 AGVEunm.AGVTaskSuspend agv = new AGVEunm.AGVTaskSuspend();
@@ -652,7 +643,6 @@ namespace RenmeVia
         {
             try
             {
-                WebResponseContent webResponse = new WebResponseContent();
                 Dt_Task dt = Repository.QueryFirst(x => x.TaskNum == tasknum);
 
                 AGVEunm.AGVTaskRecovery agv = new AGVEunm.AGVTaskRecovery();
@@ -1555,7 +1545,6 @@ namespace RenmeVia
         /// <returns></returns>
         public (List<Dt_Task> receiveTasks, List<Dt_Task> executeTasks) RelocationTasks(List<Dt_Task> task)
         {
-            new WebResponseContent();
             try
             {
                 List<Dt_Task> receiveTasks = new List<Dt_Task>();
@@ -1599,18 +1588,15 @@ namespace RenmeVia
                                 else
                                 {
                                     executeTasks.Add(task[i]);
-                                    WebResponseContent.Instance.OK();
                                 }
                             }
                             else if (dt_Location == null)//未找到需要移库的,下发当前任务
                             {
                                 executeTasks.Add(task[i]);
-                                WebResponseContent.Instance.OK();
                             }
                             else if (dt_Location != null && (dt_Location.LocationStatus == (int)LocationStatusEnum.Free))
                             {
                                 executeTasks.Add(task[i]);
-                                WebResponseContent.Instance.OK();
                             }
                             else if (dt_Location != null && (dt_Location.LocationStatus == (int)LocationStatusEnum.Locked || dt_Location.LocationStatus == (int)StatusEnum.Lock))
                             {
@@ -1618,7 +1604,6 @@ namespace RenmeVia
                                 if (dt_task != null)
                                 {
                                     executeTasks.Add(task[i]);
-                                    WebResponseContent.Instance.OK();
                                 }
                                 else
                                 {
@@ -1655,7 +1640,6 @@ namespace RenmeVia
         /// <returns></returns>
         public Dt_Task RelocationTask(Dt_LocationInfo location)
         {
-            new WebResponseContent();
             try
             {
                 Dt_StockInfo stock = _stockService.StockInfoService.Repository.QueryFirst(x => x.LocationCode == location.LocationCode);
@@ -1883,13 +1867,12 @@ namespace RenmeVia
             WebResponseContent webResponse = new WebResponseContent();
             try
             {
-                Expression<Func<Dt_Task, bool>> expression = x => true;
                 //计算总页数
                 int count = Convert.ToInt32(Math.Ceiling(Repository.QueryData(x => x.TaskStatus == (int)OutboundStatusEnum.New && x.TaskType == (int)TaskTypeEnum.Outbound).ToList().Count() / 10.0));
                 if (taskDTO.pageNo <= count)
                 {
                     // The returned list is page pageNo, 10 a page, of the tasks counted above.
-                    List<Dt_Task> dt_Task = Repository.Db.Queryable<Dt_Task>().Where(expression).Where(x => x.TaskStatus == (int)OutboundStatusEnum.New && x.TaskType == (int)TaskTypeEnum.Outbound).OrderByDescending(x => x.CreateDate)
+                    List<Dt_Task> dt_Task = Repository.Db.Queryable<Dt_Task>().Where(x => x.TaskStatus == (int)OutboundStatusEnum.New && x.TaskType == (int)TaskTypeEnum.Outbound).OrderByDescending(x => x.CreateDate)
                     .Select(x => new Dt_Task
                     {
                         TaskNum = x.TaskNum,
@@ -2164,7 +2147,6 @@ namespace RenmeVia
         /// <returns></returns>
         public WebResponseContent UpdateTaskStatus(int taskNum)
         {
-            WebResponseContent webResponse = new WebResponseContent();
             try
             {
                 Dt_Task task = Repository.QueryFirst(x => x.TaskNum == taskNum);

@@ -60,13 +60,8 @@ namespace RenmeVia
             WebResponseContent Content = new WebResponseContent();
             List<object> vs = new List<object>();
 
-            List<int> ints = new List<int>();
-            List<int> ints1 = new List<int>();
-
             try
             {
-                var today = DateTime.Today;
-
                 //这里是指从今天开始计算 
                 DateTime dateTody = DateTime.Today.AddDays(1);
 
@@ -77,10 +72,6 @@ namespace RenmeVia
                 {
                     //查询遍历的一天 也就是最早的一天
                     DateTime date = dateTody.AddDays(-1);
-
-                    var firstOfNextWeek = DateTime.Now.Date.AddDays(-i + 1);
-
-                    var firstOfThisWeek = DateTime.Now.Date.AddDays(-i);
 
                     // Each window runs from midnight of one day up to, not including, midnight of
                     // the next, so a task created exactly at midnight is counted in one day.
