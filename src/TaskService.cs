@@ -373,11 +373,11 @@ namespace RenmeVia
             WebResponseContent responseContent = new WebResponseContent();
             // 获取当前时间
             DateTime now = DateTime.Now;
-            // The window goes back 1000 seconds, which is 16 minutes 40 seconds, despite the
-            // variable name. The first record in that window is returned.
-            DateTime twoSecondsBefore = now.AddSeconds(-1000);
+            // The window goes back 1000 seconds, which is 16 minutes 40 seconds. The first record in
+            // that window is returned.
+            DateTime windowStart = now.AddSeconds(-1000);
             // 执行查询
-            Dt_Equipment equipment = _basicService.EquipmentService.Repository.QueryFirst(x => x.CreateDate > twoSecondsBefore);
+            Dt_Equipment equipment = _basicService.EquipmentService.Repository.QueryFirst(x => x.CreateDate > windowStart);
             if (equipment != null)
             {
                 // Every field is converted with ToString, so a null field throws.
@@ -468,7 +468,7 @@ namespace RenmeVia
 
 
                 AGVEunm.AGVTaskrevoke agv = new AGVEunm.AGVTaskrevoke();
-                revoke i = new revoke();
+                revoke data = new revoke();
                 Taskrevoke taskrevoke = new Taskrevoke();
                 taskrevoke.taskNo = dt.TaskNum.ToString();
                 taskrevoke.stateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
@@ -477,8 +477,8 @@ namespace RenmeVia
                 taskrevoke.toLoc = dt.TargetAddress.ToString();
 
                 taskrevoke.taskDate = dt.CreateDate.ToString("yyyy-MM-dd HH:mm:ss");
-                i.detail.Add(taskrevoke);
-                agv.data = i;
+                data.detail.Add(taskrevoke);
+                agv.data = data;
                 // The timestamp is in Unix milliseconds and is used both as the timestamp and as
                 // the unique string in the signature input.
                 var timestampMilliseconds = new DateTimeOffset(System.DateTime.Now).ToUnixTimeMilliseconds();
@@ -489,15 +489,15 @@ namespace RenmeVia
                 // and the final hash.
                 string md5appkeystr = GetMD5Hex(appkeystr);
                 string str = md5appkeystr + "&appsecret=YOUR_APP_SECRET&timestamp=" + timestampMilliseconds + "&uniquestr=" + timestampMilliseconds;
-                string sha = GetMD5Hex(str);
+                string sign = GetMD5Hex(str);
                 Dictionary<string, string> dic = new Dictionary<string, string>();
                 dic.Add("appkey", "YOUR_APP_KEY");
                 dic.Add("timestamp", timestampMilliseconds.ToString());
-                dic.Add("sign", sha);
+                dic.Add("sign", sign);
                 var json = JsonConvert.SerializeObject(agv);
                 // The AGV platform's reply is read through the WebResponseContent shape, using its
                 // success and msg fields.
-                WebResponseContent webUpper = JsonConvert.DeserializeObject<WebResponseContent>(HttpHelper.Post(url1, json, "application/json", dic));
+                WebResponseContent webUpper = JsonConvert.DeserializeObject<WebResponseContent>(HttpHelper.Post(agvUrl, json, "application/json", dic));
                 if (webUpper.success)
                 {
                     return WebResponseContent.Instance.OK();
@@ -522,24 +522,24 @@ namespace RenmeVia
                 Dt_Task dt = Repository.QueryFirst(x => x.TaskNum == tasknum);
 
                 AGVEunm.AGVTaskCont agv = new AGVEunm.AGVTaskCont();
-                Cont i = new Cont();
-                TaskCont taskrevoke = new TaskCont();
-                taskrevoke.taskNo = dt.TaskNum.ToString();
-                i.detail.Add(taskrevoke);
-                agv.data = i;
+                Cont data = new Cont();
+                TaskCont taskCont = new TaskCont();
+                taskCont.taskNo = dt.TaskNum.ToString();
+                data.detail.Add(taskCont);
+                agv.data = data;
                 var timestampMilliseconds = new DateTimeOffset(System.DateTime.Now).ToUnixTimeMilliseconds();
                 string appkeystr = "appsalt=YOUR_APP_SALT" + "&appkey=YOUR_APP_KEY";
                 string md5appkeystr = GetMD5Hex(appkeystr);
                 string str = md5appkeystr + "&appsecret=YOUR_APP_SECRET&timestamp=" + timestampMilliseconds + "&uniquestr=" + timestampMilliseconds;
-                string sha = GetMD5Hex(str);
+                string sign = GetMD5Hex(str);
                 Dictionary<string, string> dic = new Dictionary<string, string>();
                 dic.Add("appkey", "YOUR_APP_KEY");
                 dic.Add("timestamp", timestampMilliseconds.ToString());
-                dic.Add("sign", sha);
+                dic.Add("sign", sign);
                 var json = JsonConvert.SerializeObject(agv);
 
 
-                WebResponseContent webUpper = JsonConvert.DeserializeObject<WebResponseContent>(HttpHelper.Post(url1, json, "application/json", dic));
+                WebResponseContent webUpper = JsonConvert.DeserializeObject<WebResponseContent>(HttpHelper.Post(agvUrl, json, "application/json", dic));
                 if (webUpper.success)
                 {
                     return WebResponseContent.Instance.OK();
@@ -566,24 +566,24 @@ namespace RenmeVia
                 Dt_Task dt = Repository.QueryFirst(x => x.TaskNum == tasknum);
 
                 AGVEunm.AGVTaskEnd agv = new AGVEunm.AGVTaskEnd();
-                End i = new End();
+                End data = new End();
                 TaskEnd agvTaskEnd = new TaskEnd();
                 agvTaskEnd.taskNo = dt.TaskNum.ToString();
                 // goBack "1" is sent with every end request.
                 agvTaskEnd.goBack = "1";
-                i.detail.Add(agvTaskEnd);
-                agv.data = i;
+                data.detail.Add(agvTaskEnd);
+                agv.data = data;
                 var timestampMilliseconds = new DateTimeOffset(System.DateTime.Now).ToUnixTimeMilliseconds();
                 string appkeystr = "appsalt=YOUR_APP_SALT" + "&appkey=YOUR_APP_KEY";
                 string md5appkeystr = GetMD5Hex(appkeystr);
                 string str = md5appkeystr + "&appsecret=YOUR_APP_SECRET&timestamp=" + timestampMilliseconds + "&uniquestr=" + timestampMilliseconds;
-                string sha = GetMD5Hex(str);
+                string sign = GetMD5Hex(str);
                 Dictionary<string, string> dic = new Dictionary<string, string>();
                 dic.Add("appkey", "YOUR_APP_KEY");
                 dic.Add("timestamp", timestampMilliseconds.ToString());
-                dic.Add("sign", sha);
+                dic.Add("sign", sign);
                 var json = JsonConvert.SerializeObject(agv);
-                WebResponseContent webUpper = JsonConvert.DeserializeObject<WebResponseContent>(HttpHelper.Post(url1, json, "application/json", dic));
+                WebResponseContent webUpper = JsonConvert.DeserializeObject<WebResponseContent>(HttpHelper.Post(agvUrl, json, "application/json", dic));
                 // The local task goes to history as finished only after the platform accepts the
                 // end request. A rejected request leaves the task row in place.
                 if (webUpper.success)
@@ -615,11 +615,11 @@ namespace RenmeVia
                 Dt_Task dt = Repository.QueryFirst(x => x.TaskNum == tasknum);
 
                 AGVEunm.AGVTaskSuspend agv = new AGVEunm.AGVTaskSuspend();
-                spend i = new spend();
+                Suspend data = new Suspend();
                 TaskSuspend taskSuspend = new TaskSuspend();
                 taskSuspend.taskNo = dt.TaskNum.ToString();
-                i.detail.Add(taskSuspend);
-                agv.data = i;
+                data.detail.Add(taskSuspend);
+                agv.data = data;
                 // A suspended task stays a live task, so that it can be recovered.
                 WebResponseContent webUpper = HttpHelper.Post<WebResponseContent>(url + "AGVTaskSuspend/", agv, "暂停任务");
                 if (webUpper.success)
@@ -646,11 +646,11 @@ namespace RenmeVia
                 Dt_Task dt = Repository.QueryFirst(x => x.TaskNum == tasknum);
 
                 AGVEunm.AGVTaskRecovery agv = new AGVEunm.AGVTaskRecovery();
-                Recovery i = new Recovery();
+                Recovery data = new Recovery();
                 TaskRecovery taskRecovery = new TaskRecovery();
                 taskRecovery.taskNo = dt.TaskNum.ToString();
-                i.detail.Add(taskRecovery);
-                agv.data = i;
+                data.detail.Add(taskRecovery);
+                agv.data = data;
                 WebResponseContent webUpper = HttpHelper.Post<WebResponseContent>(url + "AGVTaskRecovery/", agv, "恢复任务");
                 if (webUpper.success)
                 {
@@ -1565,12 +1565,12 @@ namespace RenmeVia
                                 // This counts how many tasks in the batch already start at the
                                 // blocking location. A count of 0 means nothing in this batch will
                                 // clear it, so a relocation task has to be made first.
-                                int a = 0;
+                                int blockingTaskCount = 0;
                                 for (int j = 0; j < task.Count; j++)
                                 {
                                     if (dt_Location.LocationCode == task[j].SourceAddress)
                                     {
-                                        a++;
+                                        blockingTaskCount++;
                                     }
 
                                 }
@@ -1578,7 +1578,7 @@ namespace RenmeVia
                                 // When a relocation is needed, the relocation task is added to
                                 // receiveTasks before the blocked task, and the blocked task is
                                 // raised to Grade 2. Receivers of the list see the move first.
-                                if (a == 0)
+                                if (blockingTaskCount == 0)
                                 {
                                     Dt_Task dt = RelocationTask(dt_Location);
                                     task[i].Grade = 2;
@@ -1976,8 +1976,8 @@ namespace RenmeVia
                     {
                         // This is evaluated the same way on every pass; a Remark that cannot be
                         // parsed becomes 0 through ObjToInt.
-                        int asd = UtilConvert.ObjToInt(cachePoint.Remark);
-                        if (UtilConvert.ObjToInt(item.Remark) < asd)
+                        int rowPosition = UtilConvert.ObjToInt(cachePoint.Remark);
+                        if (UtilConvert.ObjToInt(item.Remark) < rowPosition)
                         {
                             var cachePointst = _basicService.CachePointService.Repository.QueryFirst(x => x.PointCode == item.PointCode && x.PointStatus == 0);
                             if (cachePointst != null)
@@ -2059,9 +2059,9 @@ namespace RenmeVia
 
         /// <summary>
         /// Both endpoints are read from configuration once, when the service is created. AGV
-        /// control posts use url1, and WCS dispatch uses url.
+        /// control posts use agvUrl, and WCS dispatch uses url.
         /// </summary>
-        public string url1 = AppSettings.Configuration["AGVTaskrevokes"];
+        public string agvUrl = AppSettings.Configuration["AGVTaskrevokes"];
         public string url = AppSettings.Configuration["WCS"];
 
         /// <summary>
@@ -2739,12 +2739,11 @@ namespace RenmeVia
             try
             {
                 string name = saveModel.MainData["AGVName"].ToString();
-                List<Dt_Task> also = new List<Dt_Task>();
                 // Only tasks in 任务执行中 are listed, and AGVName is read but not used to filter.
-                also = Repository.QueryData(x => x.TaskStatus == UtilConvert.ObjToInt(AGVTaskStatusEnum.任务执行中)).ToList();
-                if (also.Count > 0)
+                List<Dt_Task> tasks = Repository.QueryData(x => x.TaskStatus == UtilConvert.ObjToInt(AGVTaskStatusEnum.任务执行中)).ToList();
+                if (tasks.Count > 0)
                 {
-                    foreach (var item in also)
+                    foreach (var item in tasks)
                     {
                         // The status numbers are mapped to display words: 任务执行中 is shown as 队列中
                         // and 任务交付 as 执行中.
@@ -2755,7 +2754,7 @@ namespace RenmeVia
          "";
 
                     }
-                    return webResponse.OK(null, also);
+                    return webResponse.OK(null, tasks);
                 }
                 else
                 {
@@ -2775,12 +2774,11 @@ namespace RenmeVia
             try
             {
                 string name = saveModel.MainData["AGVName"].ToString();
-                List<Dt_Task> also = new List<Dt_Task>();
                 // This lists all Inbound-type tasks, whatever their status.
-                also = Repository.QueryData(x => x.TaskType == UtilConvert.ObjToInt(TaskTypeEnum.Inbound)).ToList();
-                if (also.Count > 0)
+                List<Dt_Task> tasks = Repository.QueryData(x => x.TaskType == UtilConvert.ObjToInt(TaskTypeEnum.Inbound)).ToList();
+                if (tasks.Count > 0)
                 {
-                    foreach (var item in also)
+                    foreach (var item in tasks)
                     {
                         item.Remark = item.TaskStatus == UtilConvert.ObjToInt(AGVTaskStatusEnum.任务新建) ? "新建" :
          item.TaskStatus == UtilConvert.ObjToInt(AGVTaskStatusEnum.任务执行中) ? "队列中" :
@@ -2789,7 +2787,7 @@ namespace RenmeVia
          "";
 
                     }
-                    return webResponse.OK(null, also);
+                    return webResponse.OK(null, tasks);
                 }
                 else
                 {
@@ -2838,12 +2836,12 @@ namespace RenmeVia
             WebResponseContent webResponseContent = new WebResponseContent();
             Dt_CachePoint cachePointSource = _basicService.CachePointService.Repository.QueryFirst(x => x.PointCode == task.SourceAddress);
             Dt_CachePoint cachePoint = _basicService.CachePointService.Repository.QueryFirst(x => x.PointCode == task.TargetAddress);
-            string a = JsonConvert.SerializeObject(cachePoint);
+            string cachePointJson = JsonConvert.SerializeObject(cachePoint);
             if (cachePoint != null && cachePointSource != null)
             {
                 // The target is tested by serializing the whole point to JSON and searching for
                 // 成品库, so the text can match in any field, not only PointCode.
-                if (a.Contains("成品库"))
+                if (cachePointJson.Contains("成品库"))
                 {
                     cachePointSource.PointStatus = UtilConvert.ObjToInt(LocationStatusEnum.Free);
                     _basicService.CachePointService.Repository.UpdateData(cachePointSource);
@@ -2872,33 +2870,33 @@ namespace RenmeVia
             List<object> list = new List<object>();
             try
             {
-                List<Dt_CachePoint> by = _basicService.CachePointService.Repository.QueryData(x => x.PointCode.Contains("成品库")).ToList();
-                foreach (var item in by)
+                List<Dt_CachePoint> cachePoints = _basicService.CachePointService.Repository.QueryData(x => x.PointCode.Contains("成品库")).ToList();
+                foreach (var item in cachePoints)
                 {
 
-                    bool a = item.PointStatus == UtilConvert.ObjToInt(LocationStatusEnum.Free);
-                    string b = "";
+                    bool isFree = item.PointStatus == UtilConvert.ObjToInt(LocationStatusEnum.Free);
+                    string statusText = "";
                     // Status codes 0, 1 and 2 are shown as free, locked and in stock. Any other
                     // code gives an empty text.
                     switch (item.PointStatus)
                     {
                         case 0:
-                            b = "空闲";
+                            statusText = "空闲";
                             break;
                         case 1:
-                            b = "锁定";
+                            statusText = "锁定";
                             break;
                         case 2:
-                            b = "有货";
+                            statusText = "有货";
                             break;
                     }
                     // Depth is sent as the sensor value, and isUav is true only for Free points.
-                    object md = new { value = item.Depth, isUav = a, txt = b };
-                    list.Add(md);
+                    object sensorValue = new { value = item.Depth, isUav = isFree, txt = statusText };
+                    list.Add(sensorValue);
                 }
 
-                object ty = new { sensor = list };
-                webResponse.OK(null, ty);
+                object sensorData = new { sensor = list };
+                webResponse.OK(null, sensorData);
             }
             catch (Exception ex)
             {
@@ -2919,12 +2917,12 @@ namespace RenmeVia
             List<areaLocation> areaLocations = new List<areaLocation>();
             // Four queries count 成品库 points in total and by status. Points in any other status are
             // included only in the total.
-            List<Dt_CachePoint> by = _basicService.CachePointService.Repository.QueryData(x => x.PointCode.Contains("成品库"));
+            List<Dt_CachePoint> cachePoints = _basicService.CachePointService.Repository.QueryData(x => x.PointCode.Contains("成品库"));
             List<Dt_CachePoint> free = _basicService.CachePointService.Repository.QueryData(x => x.PointCode.Contains("成品库") && x.PointStatus == UtilConvert.ObjToInt(LocationStatusEnum.Free));
             List<Dt_CachePoint> instock = _basicService.CachePointService.Repository.QueryData(x => x.PointCode.Contains("成品库") && x.PointStatus == UtilConvert.ObjToInt(LocationStatusEnum.InStock));
             List<Dt_CachePoint> locked = _basicService.CachePointService.Repository.QueryData(x => x.PointCode.Contains("成品库") && x.PointStatus == UtilConvert.ObjToInt(LocationStatusEnum.Locked));
             areaLocations.Add(new areaLocation { name = "空货位", count = free.Count });
-            areaLocations.Add(new areaLocation { name = "总货位", count = by.Count });
+            areaLocations.Add(new areaLocation { name = "总货位", count = cachePoints.Count });
             areaLocations.Add(new areaLocation { name = "执行货位", count = locked.Count });
             areaLocations.Add(new areaLocation { name = "有货货位", count = instock.Count });
             return webResponse.OK(null, new

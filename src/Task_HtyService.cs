@@ -58,12 +58,12 @@ namespace RenmeVia
         public WebResponseContent TaskData(SaveModel saveModel)
         {
             WebResponseContent Content = new WebResponseContent();
-            List<object> vs = new List<object>();
+            List<object> dayCounts = new List<object>();
 
             try
             {
                 //这里是指从今天开始计算 
-                DateTime dateTody = DateTime.Today.AddDays(1);
+                DateTime dayEnd = DateTime.Today.AddDays(1);
 
 
                 // Seven passes walk backwards from today; the first entry is today, the last is
@@ -71,21 +71,21 @@ namespace RenmeVia
                 for (int i = 1; i <= 7; i++)
                 {
                     //查询遍历的一天 也就是最早的一天
-                    DateTime date = dateTody.AddDays(-1);
+                    DateTime date = dayEnd.AddDays(-1);
 
                     // Each window runs from midnight of one day up to, not including, midnight of
                     // the next, so a task created exactly at midnight is counted in one day.
-                    var ReTranCount = BaseDal.QueryData(x => x.TaskType == UtilConvert.ObjToInt(TaskTypeEnum.Inbound) && x.CreateDate >= date && x.CreateDate < dateTody);
+                    var inboundTasks = BaseDal.QueryData(x => x.TaskType == UtilConvert.ObjToInt(TaskTypeEnum.Inbound) && x.CreateDate >= date && x.CreateDate < dayEnd);
 
                     // Moving the upper bound down to this day's start makes the next window the
                     // previous day.
-                    dateTody = date;
+                    dayEnd = date;
                     // The label is the window's start day, for example "03-14" for tasks from
                     // 03-14 00:00 up to 03-15 00:00.
-                    vs.Add(new { y = date.ToString("MM-dd"), a = ReTranCount.Count() });
+                    dayCounts.Add(new { y = date.ToString("MM-dd"), a = inboundTasks.Count() });
                 }
 
-                Content.OK(null, new { ConvenyorNum = vs, WarehouseNum = DateTime.Now });
+                Content.OK(null, new { ConvenyorNum = dayCounts, WarehouseNum = DateTime.Now });
             }
             catch (Exception ex)
             {

@@ -32,7 +32,7 @@ namespace DORDEBEX_Common.AGVEunm
 
         public class AGVTaskSuspend
         {
-            public spend data { get; set; }
+            public Suspend data { get; set; }
         }
 
         public class AGVTaskRecovery
@@ -103,7 +103,7 @@ namespace DORDEBEX_Common.AGVEunm
         public string goBack { get; set; }
     }
 
-    public class spend
+    public class Suspend
     {
         public List<TaskSuspend> detail { get; set; } = new List<TaskSuspend>();
     }
