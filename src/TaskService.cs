@@ -1969,7 +1969,7 @@ namespace RenmeVia
                         return webResponse = WebResponseContent.Instance.Error("添加任务异常,错误信息:该站点已存在任务");
                     }
                     // Points sharing this point's name form a row ordered by the number in Remark.
-                    // A point with a smaller Remark that still has status 0 blocks the request, so
+                    // A point with a smaller Remark that is still Free blocks the request, so
                     // requests must go from inside to outside.
                     List<Dt_CachePoint> cachePointstation = _basicService.CachePointService.Repository.QueryData(x => x.PointName == cachePoint.PointName).ToList();
                     foreach (var item in cachePointstation)
@@ -1979,7 +1979,7 @@ namespace RenmeVia
                         int rowPosition = UtilConvert.ObjToInt(cachePoint.Remark);
                         if (UtilConvert.ObjToInt(item.Remark) < rowPosition)
                         {
-                            var cachePointst = _basicService.CachePointService.Repository.QueryFirst(x => x.PointCode == item.PointCode && x.PointStatus == 0);
+                            var cachePointst = _basicService.CachePointService.Repository.QueryFirst(x => x.PointCode == item.PointCode && x.PointStatus == LocationStatusEnum.Free.ObjToInt());
                             if (cachePointst != null)
                             {
                                 return webResponse = WebResponseContent.Instance.Error("添加任务异常,错误信息:请按从里到外缓存点顺序请求任务");
@@ -2876,17 +2876,17 @@ namespace RenmeVia
 
                     bool isFree = item.PointStatus == UtilConvert.ObjToInt(LocationStatusEnum.Free);
                     string statusText = "";
-                    // Status codes 0, 1 and 2 are shown as free, locked and in stock. Any other
-                    // code gives an empty text.
+                    // Free, Locked and InStock are shown as 空闲, 锁定 and 有货. Any other status
+                    // gives an empty text.
                     switch (item.PointStatus)
                     {
-                        case 0:
+                        case (int)LocationStatusEnum.Free:
                             statusText = "空闲";
                             break;
-                        case 1:
+                        case (int)LocationStatusEnum.Locked:
                             statusText = "锁定";
                             break;
-                        case 2:
+                        case (int)LocationStatusEnum.InStock:
                             statusText = "有货";
                             break;
                     }

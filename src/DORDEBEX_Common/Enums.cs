@@ -1,7 +1,7 @@
 namespace DORDEBEX_Common
 {
     /// <summary>
-    /// 货位/缓存点状态; CacheStatus and OutboundTasks compare these raw numbers.
+    /// 货位/缓存点状态
     /// </summary>
     public enum LocationStatusEnum
     {
