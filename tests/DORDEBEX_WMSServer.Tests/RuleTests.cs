@@ -14,14 +14,14 @@ using static DORDEBEX_WMSServer.Tests.ServerFixture;
 namespace DORDEBEX_WMSServer.Tests
 {
     /// <summary>
-    /// The faults mended in the given files, and the jobs they sit in.
+    /// Rules and error paths that the jobs of TaskService and Task_HtyService rest on.
     /// </summary>
     [Collection("server")]
-    public class MendTests
+    public class RuleTests
     {
         readonly ServerFixture _server;
 
-        public MendTests(ServerFixture server)
+        public RuleTests(ServerFixture server)
         {
             _server = server;
             _server.Reset();
